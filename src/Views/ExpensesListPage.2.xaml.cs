@@ -7,14 +7,18 @@ using System.Runtime.CompilerServices;
 using System.Text.Json;
 using munificence.MoblieApp.Models;
 using munificence.MoblieApp.Services;
+#if EXPENSES_LIST_V1
 using munificence.MoblieApp.Services.ApiClient;
 using munificence.MoblieApp.Shared.Models;
 using munificence.MoblieApp.Shared.Services;
+#endif
 
 namespace munificence.MoblieApp.Views;
 
 public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
 {
+// The page's earlier logic, replaced by ExpensesListPage.xaml.cs; kept out of the build.
+#if EXPENSES_LIST_V1
     private readonly ApiClient _apiClient;
     private readonly IExpenseService _expenseService;
     private readonly INavigationService _navigationService;
@@ -803,6 +807,7 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
 
     #endregion
 
+#endif
     #region Layout
 
     private RefreshView RefreshView = null!;
@@ -1085,6 +1090,7 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
 
     #endregion
 
+#if EXPENSES_LIST_V1
     #region INotifyPropertyChanged
 
     /// <summary>
@@ -1103,4 +1109,5 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
     }
 
     #endregion
+#endif
 }

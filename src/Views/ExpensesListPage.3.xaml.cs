@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using munificence.MoblieApp.ViewModels;
 
 namespace munificence.MoblieApp.Views;
 

@@ -2,6 +2,13 @@ namespace munificence.MoblieApp.Views;
 
 public partial class NewExpensePage : ContentPage
 {
+    private Frame ErrorFrame = null!;
+    private Label ErrorMessageLabel = null!;
+    private Entry AmountEntry = null!;
+    private DatePicker ExpenseDatePicker = null!;
+    private Picker CategoryPicker = null!;
+    private Editor DescriptionEditor = null!;
+
     /// <summary>
     /// Throws if the key is missing from the app resources.
     /// </summary>

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging;
 using munificence.Shared.Data;
 using munificence.Shared.Dtos;
-using munificence.Shared.Requests;
 using munificence.MoblieApp.Data;
 using munificence.MoblieApp.Dtos;
 using munificence.MoblieApp.Services;
