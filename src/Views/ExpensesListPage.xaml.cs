@@ -333,13 +333,13 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
         NewExpenseDialogOverlay.IsVisible = false;
         // The "//" absolute route replaces the current navigation stack. The flow query value
         // selects the entry mode on NewExpense.
-        await Shell.Current.GoToAsync("//NewExpense?flow=UploadAndExtract");
+        await Shell.Current.GoToAsync("//NewExpense?flow=UploadForExtraction");
     }
 
     private async void OnManualEntryClicked(object sender, EventArgs e)
     {
         NewExpenseDialogOverlay.IsVisible = false;
-        await Shell.Current.GoToAsync("//NewExpense?flow=ManualEntry");
+        await Shell.Current.GoToAsync("//NewExpense?flow=Manual");
     }
 
     private void OnDialogCancelClicked(object sender, EventArgs e)

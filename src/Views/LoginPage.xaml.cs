@@ -148,9 +148,11 @@ public partial class LoginPage
 
     private async void OnRegisterTapped(object? sender, EventArgs e)
     {
-        // Nothing stores the email here, so a returning user sees the banner without a pre-filled
-        // address.
         Preferences.Set(RegistrationPendingKey, true);
+        // The email typed so far is pre-filled when the user comes back to sign in.
+        var email = EmailEntry.Text?.Trim();
+        if (!string.IsNullOrEmpty(email))
+            Preferences.Set(RegistrationEmailKey, email);
         await Browser.OpenAsync("https://app.expense-portal.example/Account/RegisterAdmin?source=mobile", BrowserLaunchMode.SystemPreferred);
     }
     private async void OnPrivacyPolicyTapped(object? sender, EventArgs e)

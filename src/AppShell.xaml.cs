@@ -1,0 +1,9 @@
+namespace munificence.MoblieApp;
+
+public partial class AppShell : Shell
+{
+    public AppShell()
+    {
+        InitializeComponent();
+    }
+}
