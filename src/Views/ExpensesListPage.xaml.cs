@@ -53,7 +53,7 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
     public bool IsLoading
     {
         get => _isLoading;
-        set { _isLoading = value; OnPropertyChanged(); }
+        set { _isLoading = value; OnPropertyChanged(); OnPropertyChanged(nameof(IsEmpty)); }
     }
 
     public bool IsRefreshing
