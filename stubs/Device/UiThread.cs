@@ -22,12 +22,21 @@ public sealed class UiThread : SynchronizationContext, IDispatcherProvider, IDis
 
     public override void Post(SendOrPostCallback d, object? state) => _queue.Add((d, state));
 
+    /// <summary>Runs the work on the UI thread and waits until it has run.</summary>
     public override void Send(SendOrPostCallback d, object? state)
     {
         if (Thread.CurrentThread == _thread)
+        {
             d(state);
-        else
-            Post(d, state);
+            return;
+        }
+        using var done = new ManualResetEventSlim();
+        Post(_ =>
+        {
+            try { d(state); }
+            finally { done.Set(); }
+        }, null);
+        done.Wait();
     }
 
     public override SynchronizationContext CreateCopy() => this;
