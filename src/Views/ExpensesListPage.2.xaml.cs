@@ -143,6 +143,8 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
         {
             _errorMessage = value;
             OnPropertyChanged(nameof(ErrorMessage));
+            ErrorMessageLabel.Text = value;
+            ErrorMessageLabel.IsVisible = !string.IsNullOrEmpty(value);
         }
     }
 
@@ -177,6 +179,7 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
         // The first entry, "Date (Newest First)", is the default sort, so the list starts newest
         // first before the user picks anything from SortPicker.
         _currentSortOption = _sortOptions[0];
+        BindingContext = this;
 
         // Load categories and statuses FIRST, then expenses
         _ = InitializeAndLoadDataAsync();
@@ -228,6 +231,7 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
         try
         {
             _statusOptions = await _apiClient.GetStatusesAsync();
+            OnPropertyChanged(nameof(StatusFilterOptions));
             Debug.WriteLine($"[ExpensesListPage] Loaded {_statusOptions.Count} statuses from API");
         }
         catch (Exception ex)
@@ -312,10 +316,11 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
         catch (Exception ex)
         {
             Debug.WriteLine($"[ExpensesListPage] Error refreshing: {ex.Message}");
-            ErrorMessage = "Unable to load latest expenses. Showing cached data.";
 
-            // Fall back to local/mock data
+            // Fall back to local/mock data. It clears ErrorMessage when it loads, so the notice
+            // is set afterwards, unless the fallback failed too.
             LoadExpensesInternal();
+            ErrorMessage ??= "Unable to load latest expenses. Showing cached data.";
         }
         finally
         {
@@ -569,17 +574,17 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
 
     private void OnStatusFilterChanged(object sender, EventArgs e)
     {
-        // SelectedIndex is -1 when the picker is cleared, and it is handled the same as index 0.
-        if (StatusFilterPicker.SelectedIndex <= 0)
+        // SelectedIndex is -1 when the picker is cleared, which means no status filter.
+        if (StatusFilterPicker.SelectedIndex < 0)
         {
             _statusFilterId = null;
             CurrentFilterText = "Filter: All";
         }
         else
         {
-            // Picker index 0 or -1 means no status filter, and index n maps to _statusOptions[n -
-            // 1]. For example, index 2 selects _statusOptions[1].
-            var selectedStatus = _statusOptions[StatusFilterPicker.SelectedIndex - 1];
+            // The picker's items are StatusFilterOptions, that is _statusOptions itself, so index n
+            // selects _statusOptions[n].
+            var selectedStatus = _statusOptions[StatusFilterPicker.SelectedIndex];
             _statusFilterId = selectedStatus.Id;
             CurrentFilterText = $"Filter: {selectedStatus.DisplayName}";
         }
@@ -596,6 +601,7 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
         if (SortPicker.SelectedIndex >= 0 && SortPicker.SelectedIndex < _sortOptions.Count)
         {
             _currentSortOption = _sortOptions[SortPicker.SelectedIndex];
+            _sortDescending = _currentSortOption.DisplayName.Contains("High to Low", StringComparison.OrdinalIgnoreCase);
             CurrentSortText = $"Sort: {_currentSortOption.DisplayName}";
         }
 
@@ -615,6 +621,11 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
         _expenseService.ShowExpenseDetailsDialogAsync(expense)
             .ContinueWith(async task =>
             {
+                if (task.IsFaulted)
+                {
+                    await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Error", "Failed to open expense", "OK"));
+                    return;
+                }
                 var (success, message) = await task;
                 await Device.InvokeOnMainThreadAsync(async () =>
                 {

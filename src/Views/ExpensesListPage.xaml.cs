@@ -115,11 +115,12 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
             {
                 // Authentication might still be loading, wait for it (with timeout)
                 var initTask = _authService.InitializeAsync();
-                // The init task is not cancelled and keeps running after this 50 ms wait. If it
-                // authenticates later, the list is not loaded until the page appears again.
+                // A restore that outlasts this short wait is still awaited to its end, so a
+                // session that it brings back loads the list on this appearance.
                 var timeoutTask = Task.Delay(50); // Very short timeout
                 
-                await Task.WhenAny(initTask, timeoutTask);
+                if (await Task.WhenAny(initTask, timeoutTask) == timeoutTask)
+                    await initTask;
                 
                 // If still not authenticated, stop here
                 if (!_authService.IsAuthenticated)
@@ -375,8 +376,8 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
                 {
                     await Shell.Current.GoToAsync("//Login", true);
                 });
-                // This is reached only if logout and navigation did not throw. Unlike
-                // OnLogoutClicked, there is no finally here.
+                // This is reached only if logout and navigation did not throw; the catch below
+                // clears the flag when they do.
                 _isNavigatingAway = false;
             }
             else
@@ -388,6 +389,7 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error requesting account removal");
+            _isNavigatingAway = false;
             await DisplayAlert("Error", "An error occurred. Please try again.", "OK");
         }
     }

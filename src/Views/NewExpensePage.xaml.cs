@@ -24,7 +24,7 @@ public partial class NewExpensePage : ContentPage, INotifyPropertyChanged
     private bool _hasExtractedData;
     private List<CategoryDto> _categories = new();
     private CategoryDto? _selectedCategory;
-    private ExpenseCreateDto _newExpense = new() { ExpenseDate = DateTime.UtcNow.Date };
+    private ExpenseCreateDto _newExpense = new() { ExpenseDate = DateTime.Today };
     private FileResult? _selectedFile;
     private Stream? _fileStream;
     private byte[]? _fileBytes;
@@ -281,7 +281,7 @@ public partial class NewExpensePage : ContentPage, INotifyPropertyChanged
     {
         // Fields are assigned directly rather than through the setters, so no setter side effects
         // run. Change notifications are then raised together below.
-        _newExpense = new ExpenseCreateDto { ExpenseDate = DateTime.UtcNow.Date };
+        _newExpense = new ExpenseCreateDto { ExpenseDate = DateTime.Today };
         _amountText = string.Empty;
         _selectedCategory = null;
         _selectedFile = null;
