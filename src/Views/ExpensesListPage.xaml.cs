@@ -113,14 +113,10 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
             // Verify we have authentication before loading data
             if (!_authService.IsAuthenticated)
             {
-                // Authentication might still be loading, wait for it (with timeout)
+                // Authentication might still be loading: wait for the restore to end, so a session
+                // that it brings back loads the list on this appearance.
                 var initTask = _authService.InitializeAsync();
-                // A restore that outlasts this short wait is still awaited to its end, so a
-                // session that it brings back loads the list on this appearance.
-                var timeoutTask = Task.Delay(50); // Very short timeout
-                
-                if (await Task.WhenAny(initTask, timeoutTask) == timeoutTask)
-                    await initTask;
+                await initTask;
                 
                 // If still not authenticated, stop here
                 if (!_authService.IsAuthenticated)
