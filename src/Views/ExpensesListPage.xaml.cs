@@ -115,8 +115,7 @@ public partial class ExpensesListPage : ContentPage, INotifyPropertyChanged
             {
                 // Authentication might still be loading: wait for the restore to end, so a session
                 // that it brings back loads the list on this appearance.
-                var initTask = _authService.InitializeAsync();
-                await initTask;
+                await _authService.InitializeAsync();
                 
                 // If still not authenticated, stop here
                 if (!_authService.IsAuthenticated)
